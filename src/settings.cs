@@ -1,0 +1,133 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Xml.Linq;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SMSmachine
+{
+    public class setting
+    {
+        public string name;
+        public string value;
+
+        internal setting(string name, string value)
+        {
+            this.name = name;
+            this.value = value;
+        }
+
+        public setting(XElement xElement)
+        {
+            name = xElement.Attribute("name").Value;
+            value = xElement.Attribute("value").Value;
+        }
+
+        public XElement info
+        {
+            get
+            {
+                return new XElement("setting",
+                     new XAttribute("name", name),
+                     new XAttribute("value", value)
+                     );
+            }
+        }
+    }
+
+    public class settings : List<setting>
+    {
+        private const string xmlfile = "appsettings.xml";
+
+        public settings()
+            : base()
+        {
+            Load();
+        }
+
+        public void Load()
+        {
+            IsolatedStorageFile f = IsolatedStorageFile.GetUserStoreForApplication();
+            XDocument xDoc = null;
+            IsolatedStorageFileStream resFileStream = null;
+            if (f.FileExists(xmlfile))
+            {
+                resFileStream = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Open, f);
+                xDoc = XDocument.Load(resFileStream);
+                resFileStream.Close();
+            }
+            else
+            {
+                xDoc = new XDocument(new XElement("settings"));
+                resFileStream = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication());
+                xDoc.Save(resFileStream);
+                resFileStream.Close();
+            }
+
+            var newsdata = from newsx in xDoc.Descendants("setting")
+                           select new setting(newsx);
+
+            this.Clear();
+
+            this.AddRange(newsdata);
+        }
+
+        void Save()
+        {
+            try
+            {
+                XElement xEle = new XElement("settings", from p in this select p.info);
+                IsolatedStorageFileStream resFileStream = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication());
+                xEle.Save(resFileStream);
+                resFileStream.Close();
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message);
+            }
+        }
+        public string getSetting(string name)
+        {
+            foreach (setting s in this)
+            {
+                if (s.name == name)
+                {
+                    return s.value;
+                }
+            }
+            return null;
+        }
+
+        public string getSetting(string name, string defval)
+        {
+            foreach (setting s in this)
+            {
+                if (s.name == name)
+                {
+                    return s.value;
+                }
+            }
+            return defval;
+        }
+
+        public void setSetting(string name, string value)
+        {
+            foreach (setting s in this)
+            {
+                if (s.name == name)
+                {
+                    s.value = value;
+                    Save();
+                    return;
+                }
+            }
+
+            this.Add(new setting(name, value));
+            Save();
+        }
+    }
+
+}
