@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Windows;
+using SMSmachine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SMSmachine.Tests
+{
+    /// <summary>Starts the app as the host does, on fresh storage, and plays the user through the host.</summary>
+    public static class Phone
+    {
+        public static readonly int shortener;
+        public static string answer = "";
+
+        static Phone()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "smsmachine-tests-" + Environment.ProcessId));
+            shortener = Shortener.Shortener.start(0);
+            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + shortener);
+        }
+
+        /// <summary>A fresh install (or, with keep, the same storage again), started.</summary>
+        public static string start(bool keep = false, string location = null)
+        {
+            var store = IsolatedStorageFile.GetUserStoreForApplication();
+            if (!keep) foreach (string f in store.GetFileNames()) store.DeleteFile(f);
+            Environment.SetEnvironmentVariable("PHONE_LOCATION", location);
+            Microsoft.Phone.Marketplace.LicenseInformation.trial = true;
+            App.settings = new settings();
+            App.CMDS = new MainPage._SMSCMDS();
+            App.Banks = new _Banks();
+            App.FLAG = false;
+            App.PPenabled = false;
+            App.SalePrice = "";
+            string s = PhoneHost.Program.start();
+            Host.ask = () => answer;
+            return s;
+        }
+
+        /// <summary>Runs the host's commands, one a line; gives what the last one printed.</summary>
+        public static string run(string commands)
+        {
+            string s = "";
+            foreach (string line in commands.Split('\n')) s = PhoneHost.Program.run(line);
+            return s;
+        }
+    }
+}
