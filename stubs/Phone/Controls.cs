@@ -246,7 +246,7 @@ namespace System.Windows.Controls
     {
         int selected = -1;
         public event SelectionChangedEventHandler SelectionChanged;
-        public object SelectedItem { get { return selected >= 0 ? Items[selected] : null; } set { SelectedIndex = Items.IndexOf(value); } }
+        public object SelectedItem { get { return selected >= 0 && selected < Items.Count ? Items[selected] : null; } set { SelectedIndex = Items.IndexOf(value); } }
         public int SelectedIndex
         {
             get { return selected; }

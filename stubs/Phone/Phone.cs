@@ -106,7 +106,7 @@ namespace Microsoft.Phone.Controls
         public object Title { get; set; }
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
         public int SelectedIndex { get { return selected; } }
-        public object SelectedItem { get { return selected >= 0 ? Items[selected] : null; } }
+        public object SelectedItem { get { return selected >= 0 && selected < Items.Count ? Items[selected] : null; } }
         public object DefaultItem { get { return SelectedItem; } set { select(Items.IndexOf(value)); } }
         public void swipe() { select((selected + 1) % Items.Count); }
 

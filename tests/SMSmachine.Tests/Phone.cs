@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Windows;
 using SMSmachine;
 using Xunit;
@@ -38,6 +39,13 @@ namespace SMSmachine.Tests
             string s = PhoneHost.Program.start();
             Host.ask = () => answer;
             return s;
+        }
+
+        /// <summary>The "#n" of the last shown line that holds the text.</summary>
+        public static string num(string screen, string text)
+        {
+            string line = screen.Split('\n').Last(l => l.Contains(text));
+            return line.Trim().Split(' ')[0];
         }
 
         /// <summary>Runs the host's commands, one a line; gives what the last one printed.</summary>
