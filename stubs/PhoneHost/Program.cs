@@ -117,7 +117,7 @@ namespace PhoneHost
             {
                 sb.Append("app bar:");
                 foreach (ApplicationBarIconButton b in bar.Buttons) sb.Append(" " + item(b, b.Text, "[" + b.Text + "]" + (b.IsEnabled ? "" : " (disabled)")));
-                if (bar.IsMenuEnabled)
+                if (bar.IsMenuEnabled && bar.MenuItems.Count > 0)
                 {
                     sb.Append("\nmenu:");
                     foreach (ApplicationBarMenuItem i in bar.MenuItems) sb.Append(" " + item(i, i.Text, i.Text));
@@ -149,7 +149,7 @@ namespace PhoneHost
                 Popup o => o.IsOpen ? "popup:" : null,
                 UserControl u when !(u is PhoneApplicationPage) => u.Name + ":",
                 WebBrowser w => "browser: " + w.Source,
-                _ => e.Parent is ListBox ? "item:" : e.tappable ? "<" + (e.Name ?? e.GetType().Name) + ">" : null
+                _ => e.Parent is ListBox ? "item:" : e.tappable ? "<" + (e.Name ?? e.GetType().Name) + (e.Tag is string g ? " " + g : "") + ">" : null
             };
             if (!string.IsNullOrEmpty(line))
             {

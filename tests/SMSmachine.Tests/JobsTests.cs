@@ -73,7 +73,7 @@ namespace SMSmachine.Tests
             Match m = Regex.Match(s, @"I am at (http://\S+) \[47°37'14""N, 122°20'57""W\]");
             Assert.True(m.Success, s);
             var web = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = false });
-            string map = (await web.GetAsync(m.Groups[1].Value)).Headers.Location.ToString();
+            string map = (await web.GetAsync(m.Groups[1].Value).ConfigureAwait(false)).Headers.Location.ToString();
             Assert.StartsWith("http://maps.google.com/maps/api/staticmap?center=47.6205,-122.3493&zoom=16", map);
             Assert.Contains("maptype=roadmap", map);
 
@@ -81,6 +81,85 @@ namespace SMSmachine.Tests
             s = run("tap Here");
             Assert.Contains("GPS data unavailable. Retrying...", s);
             Assert.DoesNotContain("Getting your location...", run("back"));
+        }
+    }
+}
+namespace SMSmachine.Tests
+{
+    public class EditingJobsTests
+    {
+        [Fact]
+        public void new_template_takes_its_fields_variables_and_icon_and_is_kept()
+        {
+            start();
+            Assert.Contains("message box: Complete the friendly name and SMS body.", run("tap new\ntap save"));
+            Assert.Matches(@"app bar: #\d+ \[hide SIP\]\n", run("type name Late"));
+            answer = "5550142";
+            run("tap sms\ntap \"pick a contact\"");
+            string s = run("type cmd \"Late, at (where) by (when)\"\ntap \"hide SIP\"");
+            s = run("tap " + num(s, "\"text\" (read-only)", "\"when\"") + "\ntap picklist\ntype dlgResult \"5 min,10 min\"\ntap ok");
+            s = run("tap " + num(s, "<StackPanel>") + "\ntap \"Bank ops.\"");
+            s = run("tap " + num(s, "<Rectangle>"));
+            s = run("tap " + num(s, "<Image 42>") + "\ntap save");
+
+            start(keep: true);
+            Assert.Contains("Late", run("swipe"));
+            MainPage._SMSCMD c = App.CMDS.Single(x => x.name == "Late");
+            Assert.Equal(new object[] { 1, "5550142", "Late, at (where) by (when)", 42 }, new object[] { c.bankID, c.SMS, c.CMD, c.icon });
+            Assert.Equal("where:1 when:2:5 min,10 min", string.Join(" ", c.PARAMS.Select(p => p.varname + ":" + p.varType + (p.options == "" ? "" : ":" + p.options))));
+        }
+
+        [Fact]
+        public void edit_renames_and_deletes_variables_in_the_body()
+        {
+            start();
+            string s = run("tap \"edit / delete templates\"");
+            s = run("tap " + num(s, "[roundButton]"));
+            Assert.Contains("cmd: \"Hey (Name), I'm busy right now - will call you back at (Time to call)\"", s);
+            s = run("type " + num(s, "text box: \"Name\"") + " Who");
+            Assert.Contains("cmd: \"Hey (Who), I'm busy right now - will call you back at (Time to call)\"", s);
+            s = run("tap " + num(s, "[roundButton]", "\"Time to call\"") + "\ntap \"hide SIP\"\ntype name \"Call back\"\ntap \"hide SIP\"\ntap save");
+
+            start(keep: true);
+            MainPage._SMSCMD c = App.CMDS.Single(x => x.ID == 0);
+            Assert.Equal("Call back: Hey (Who), I'm busy right now - will call you back at  ", c.name + ": " + c.CMD);
+            Assert.Equal("Who", c.PARAMS.Single().varname);
+        }
+
+        [Fact]
+        public void delete_removes_the_template()
+        {
+            start();
+            string s = run("tap \"edit / delete templates\"");
+            s = run("tap " + Regex.Match(s, @"Arriving home\.\.\.\n.*\[roundButton\]\n\s*(#\d+) \[roundButton\]").Groups[1].Value);
+            Assert.DoesNotContain("Arriving home...", s);
+            start(keep: true);
+            Assert.DoesNotContain(App.CMDS, x => x.name == "Arriving home...");
+            Assert.Equal(3, App.CMDS.Count);
+        }
+
+        [Fact]
+        public void categories_are_added_and_deleted_only_when_unused()
+        {
+            start();
+            string s = run("tap categories\ntap new");
+            s = run("type " + num(s, "text box: \"\"", "123-BANK") + " Family");
+            s = run("type " + num(s, "text box: \"\"", "Family") + " 5550199\ntap \"hide SIP\"\ntap save\nswipe\nswipe");
+            Assert.Contains("« Family »", s);
+            Assert.Equal("5550199", App.Banks.Single(b => b.name == "Family").SMS);
+
+            s = run("tap categories");
+            s = run("tap " + num(s, "[ ]") + "\ntap delete");
+            Assert.Contains("message box: Some of the categories have SMS templates associated, you need to remove them first.", s);
+            s = run("tap " + num(s, "[ ]", "Misc.") + "\ntap " + num(s, "[ ]", "Bank ops."));
+            Assert.Contains("[delete] (disabled)", s);
+            s = run("tap " + num(s, "[x]") + "\ntap delete");
+            Assert.Contains("message box: Some of the categories", s);
+            Assert.DoesNotContain("Family", s);
+            s = run("tap new\nback");
+            Assert.Equal(2, s.Split("item:").Length - 1);
+            run("tap save");
+            Assert.Equal(2, new _Banks().Count);
         }
     }
 }

@@ -41,18 +41,18 @@ namespace SMSmachine.Tests
             return s;
         }
 
-        /// <summary>The "#n" of the last shown line that holds the text.</summary>
-        public static string num(string screen, string text)
+        /// <summary>The "#n" of the first shown line that holds the text (after the line that holds after).</summary>
+        public static string num(string screen, string text, string after = "")
         {
-            string line = screen.Split('\n').Last(l => l.Contains(text));
-            return line.Trim().Split(' ')[0];
+            var lines = screen.Split('\n').SkipWhile(l => !l.Contains(after));
+            return lines.First(l => l.Contains(text)).Trim().Split(' ')[0];
         }
 
         /// <summary>Runs the host's commands, one a line; gives what the last one printed.</summary>
         public static string run(string commands)
         {
             string s = "";
-            foreach (string line in commands.Split('\n')) s = PhoneHost.Program.run(line);
+            foreach (string line in commands.Split('\n')) { s = PhoneHost.Program.run(line); File.AppendAllText("/tmp/screens.txt", "\n>>> " + line + "\n" + s); }
             return s;
         }
     }
