@@ -31,12 +31,14 @@ namespace SMSmachine
             // This is the default before any saved format is applied. Date defaults to the
             // "dd-MMM-yyyy" entry.
             cboDate.selectedIndex = 3;
+            cboDate.selectedValue = Convert.ToDouble(App.settings.getSetting("dateFormat", "3"));
 
             cboTime.addItem(dt.ToString("h:mm tt"), 0);
             cboTime.addItem(dt.ToString("h:mm:ss tt"), 1);
             cboTime.addItem(dt.ToString("hh:mm"), 2);
             cboTime.addItem(dt.ToString("hh:mm:ss"), 3);
             cboTime.selectedIndex = 2;
+            cboTime.selectedValue = Convert.ToDouble(App.settings.getSetting("timeFormat", "2"));
 
             cboMap.addItem("Road map", 0);
             cboMap.addItem("Satellite", 1);

@@ -318,7 +318,13 @@ namespace System.Windows.Media.Imaging
     public class BitmapSource : ImageSource
     {
         public byte[] bytes;
-        public void SetSource(Stream streamSource) { bytes = new byte[streamSource.Length]; streamSource.Position = 0; streamSource.Read(bytes, 0, bytes.Length); }
+        public void SetSource(Stream streamSource)
+        {
+            var m = new MemoryStream();
+            streamSource.Position = 0;
+            streamSource.CopyTo(m);
+            bytes = m.ToArray();
+        }
     }
     public class BitmapImage : BitmapSource
     {

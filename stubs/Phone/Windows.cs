@@ -55,7 +55,6 @@ namespace System.Windows
             try { a(); }
             catch (Exception e)
             {
-                Console.Error.WriteLine("DEBUG " + e);
                 var args = new ApplicationUnhandledExceptionEventArgs(e, false);
                 Application.Current?.raiseUnhandled(args);
                 if (!args.Handled) end();

@@ -12,11 +12,6 @@ namespace SMSmachine.Tests
     /// <summary>One test a job of ../shared/JOBS.md, driven through the host as a user would.</summary>
     public class JobsTests
     {
-        static void add(string name, string body, params MainPage._var[] vars)
-        {
-            App.CMDS.AddCMD(new MainPage._SMSCMD(name, 0, body, 1, "555", new ObservableCollection<MainPage._var>(vars)));
-        }
-
         [Fact]
         public void start_seeds_categories_and_templates_once_and_asks_the_services()
         {
@@ -61,7 +56,7 @@ namespace SMSmachine.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task location_becomes_a_short_link_to_the_map_or_waits_for_a_fix()
+        public void location_becomes_a_short_link_to_the_map_or_waits_for_a_fix()
         {
             start();
             App.settings.setSetting("useLoc", "1");
@@ -73,7 +68,7 @@ namespace SMSmachine.Tests
             Match m = Regex.Match(s, @"I am at (http://\S+) \[47°37'14""N, 122°20'57""W\]");
             Assert.True(m.Success, s);
             var web = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = false });
-            string map = (await web.GetAsync(m.Groups[1].Value).ConfigureAwait(false)).Headers.Location.ToString();
+            string map = web.Send(new HttpRequestMessage(HttpMethod.Get, m.Groups[1].Value)).Headers.Location.ToString();
             Assert.StartsWith("http://maps.google.com/maps/api/staticmap?center=47.6205,-122.3493&zoom=16", map);
             Assert.Contains("maptype=roadmap", map);
 

@@ -41,6 +41,18 @@ namespace SMSmachine.Tests
             return s;
         }
 
+        /// <summary>A template stored as the app stores one, in the first category.</summary>
+        public static void add(string name, string body, params MainPage._var[] vars)
+        {
+            App.CMDS.AddCMD(new MainPage._SMSCMD(name, 0, body, 1, "555", new System.Collections.ObjectModel.ObservableCollection<MainPage._var>(vars)));
+        }
+
+        /// <summary>The stored first use, days ago.</summary>
+        public static string daysAgo(int days)
+        {
+            return (DateTime.Today.AddDays(-days) - new DateTime(2010, 1, 1)).Ticks.ToString();
+        }
+
         /// <summary>The "#n" of the first shown line that holds the text (after the line that holds after).</summary>
         public static string num(string screen, string text, string after = "")
         {
@@ -52,7 +64,7 @@ namespace SMSmachine.Tests
         public static string run(string commands)
         {
             string s = "";
-            foreach (string line in commands.Split('\n')) { s = PhoneHost.Program.run(line); File.AppendAllText("/tmp/screens.txt", "\n>>> " + line + "\n" + s); }
+            foreach (string line in commands.Split('\n')) s = PhoneHost.Program.run(line);
             return s;
         }
     }
