@@ -139,7 +139,7 @@ namespace System.Windows.Controls
         public void SelectAll() { Select(0, text.Length); }
     }
 
-    public class PasswordBox : Control { public string Password { get; set; } }
+    public class PasswordBox : Control { }
     public class ProgressBar : Control { public bool IsIndeterminate { get; set; } }
 
     public class Image : FrameworkElement
@@ -310,7 +310,7 @@ namespace System.Windows.Media
     public abstract class ImageSource { }
     public enum Stretch { None, Fill, Uniform, UniformToFill }
     public class Transform { }
-    public class TranslateTransform : Transform { public double X { get; set; } public double Y { get; set; } }
+    public class TranslateTransform : Transform { public double X { get; set; } }
 }
 
 namespace System.Windows.Media.Imaging
@@ -328,15 +328,12 @@ namespace System.Windows.Media.Imaging
     }
     public class BitmapImage : BitmapSource
     {
-        public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
         public Uri UriSource { get; set; }
     }
     public class WriteableBitmap : BitmapSource
     {
-        public WriteableBitmap(int pixelWidth, int pixelHeight) { PixelWidth = pixelWidth; PixelHeight = pixelHeight; }
-        public int PixelWidth { get; private set; }
-        public int PixelHeight { get; private set; }
+        public WriteableBitmap(int pixelWidth, int pixelHeight) { }
     }
 }
 

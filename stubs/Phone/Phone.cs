@@ -296,8 +296,7 @@ namespace System.Device.Location
 
     public class GeoPosition<T>
     {
-        public GeoPosition(DateTimeOffset timestamp, T position) { Timestamp = timestamp; Location = position; }
-        public DateTimeOffset Timestamp { get; private set; }
+        public GeoPosition(DateTimeOffset timestamp, T position) { Location = position; }
         public T Location { get; private set; }
     }
 

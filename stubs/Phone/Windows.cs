@@ -109,8 +109,8 @@ namespace System.Windows
         }
     }
 
-    public enum MessageBoxButton { OK, OKCancel }
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxButton { OK }
+    public enum MessageBoxResult { OK }
 
     public static class MessageBox
     {
@@ -358,7 +358,7 @@ namespace System.Windows.Input
     public enum Key { None, Enter }
     public class KeyEventArgs : RoutedEventArgs { public Key Key { get; set; } }
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);
-    public enum InputScopeNameValue { Default, Number, TelephoneNumber, EmailSmtpAddress, Url }
+    public enum InputScopeNameValue { Default, TelephoneNumber }
     public class InputScopeName { public InputScopeNameValue NameValue { get; set; } }
     public class InputScope { public IList Names { get; } = new List<InputScopeName>(); }
 }
@@ -383,7 +383,6 @@ namespace System.Windows.Navigation
     {
         readonly Microsoft.Phone.Controls.PhoneApplicationFrame frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame f) { frame = f; }
-        public bool CanGoBack { get { return frame.CanGoBack; } }
         public bool Navigate(Uri source) { return frame.Navigate(source); }
         public void GoBack() { frame.GoBack(); }
     }

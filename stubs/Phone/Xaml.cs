@@ -7,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 
 namespace System.Windows
@@ -185,23 +184,13 @@ namespace System.Windows
             if (t.IsEnum) return Enum.Parse(t, s);
             if (t == typeof(double)) return s == "Auto" ? double.NaN : double.Parse(s, inv);
             if (t == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
-            if (t == typeof(FontFamily)) return new FontFamily(s);
-            if (t == typeof(ImageSource)) return new BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
-            if (t == typeof(Brush)) return new SolidColorBrush(color(s));
+            if (t == typeof(Brush)) return new SolidColorBrush((Color)typeof(Colors).GetProperty(s).GetValue(null));
             if (t == typeof(Thickness))
             {
                 double[] n = s.Split(',').Select(d => double.Parse(d, inv)).ToArray();
                 return n.Length == 1 ? new Thickness(n[0]) : n.Length == 2 ? new Thickness(n[0], n[1], n[0], n[1]) : new Thickness(n[0], n[1], n[2], n[3]);
             }
             return Convert.ChangeType(s, t, inv);
-        }
-
-        static Color color(string s)
-        {
-            if (!s.StartsWith("#")) return (Color)typeof(Colors).GetProperty(s).GetValue(null);
-            uint c = uint.Parse(s.Substring(1), NumberStyles.HexNumber);
-            if (s.Length == 7) c |= 0xFF000000;
-            return Color.FromArgb((byte)(c >> 24), (byte)(c >> 16), (byte)(c >> 8), (byte)c);
         }
     }
 }
