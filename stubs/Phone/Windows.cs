@@ -127,10 +127,7 @@ namespace System.Windows
         public Dispatcher Dispatcher { get { return Dispatcher.current; } }
     }
 
-    public class ResourceDictionary : Dictionary<object, object>
-    {
-        public bool Contains(object key) { return ContainsKey(key); }
-    }
+    public class ResourceDictionary : Dictionary<object, object> { }
 
     public class Style { }
 

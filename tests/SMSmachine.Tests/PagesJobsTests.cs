@@ -98,7 +98,7 @@ namespace SMSmachine.Tests
             s = run("back");
             Assert.DoesNotContain("current date", s);
             s = run("tap " + num(s, "<Rectangle>"));
-            Assert.Contains("<Image 0>", run("back\ntap " + num(s, "<Rectangle>")));
+            Assert.Contains("<Image 0>", s);
             s = run("back");
             Assert.DoesNotContain("<Image 0>", s);
             s = run("tap " + num(s, "\"text\" (read-only)") + "\ntap picklist");
