@@ -101,6 +101,7 @@ namespace SMSmachine
                             byte[] t = b.Result;
                             MemoryStream ms = new MemoryStream();
                             ms.Write(t, 0, t.Length);
+                            ms.Position = 0;
                             AD = new WriteableBitmap(400, 400);
                             AD.SetSource(ms);
                             adUri = b.uri;

@@ -318,12 +318,13 @@ namespace System.Windows.Media.Imaging
     public class BitmapSource : ImageSource
     {
         public byte[] bytes;
+        /// <summary>Reads the image from where the stream stands, as the phone does; no data is no image.</summary>
         public void SetSource(Stream streamSource)
         {
             var m = new MemoryStream();
-            streamSource.Position = 0;
             streamSource.CopyTo(m);
             bytes = m.ToArray();
+            if (bytes.Length == 0) throw new ArgumentException("the stream holds no image");
         }
     }
     public class BitmapImage : BitmapSource
