@@ -889,7 +889,8 @@ namespace SMSmachine
                         LOCATION.STOP();
 
                         // The bracketed degree text is used in the message when no network is
-                        // available, or appended to the short link when the "geo" setting is "1".
+                        // available or the shortener fails, or appended to the short link when
+                        // the "geo" setting is "1".
                         string cords = " [" + GPS.DDtoDMS(coords.Position.Location.Latitude, true) + ", " + GPS.DDtoDMS(coords.Position.Location.Longitude, false) + "]";
 
                         if (NetworkInterface.GetIsNetworkAvailable())
@@ -898,8 +899,9 @@ namespace SMSmachine
                             wc.UploadStringCompleted += (a, b) =>
                             {
                                 // Runs when the shortener answers; its response text is used as
-                                // the link in place of the placeholder.
-                                SMStext = SMStext.Replace("(" + gps.varname + ")", b.Result + (App.settings.getSetting("geo", "0") == "1" ? cords : ""));
+                                // the link in place of the placeholder. A failed request leaves
+                                // the bracketed degree text alone, as without a network.
+                                SMStext = SMStext.Replace("(" + gps.varname + ")", b.Error != null ? cords : b.Result + (App.settings.getSetting("geo", "0") == "1" ? cords : ""));
                                 resumeSend(SMStext);
                             };
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using SMSmachine;
@@ -71,6 +72,13 @@ namespace SMSmachine.Tests
             string map = web.Send(new HttpRequestMessage(HttpMethod.Get, m.Groups[1].Value)).Headers.Location.ToString();
             Assert.StartsWith("http://maps.google.com/maps/api/staticmap?center=47.6205,-122.3493&zoom=16", map);
             Assert.Contains("maptype=roadmap", map);
+
+            var proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+            start(keep: true, location: "47.6205,-122.3493");
+            s = run("tap Here");
+            WebRequest.DefaultWebProxy = proxy;
+            Assert.Contains("I am at  [47°37'14\"N, 122°20'57\"W]", s);
 
             start(keep: true);
             s = run("tap Here");
