@@ -211,9 +211,8 @@ namespace SMSmachine
 
                 if (isoStore.FileExists(xmlfile))
                 {
-                    file = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Open, isoStore);
-                    doc = XDocument.Load(file);
-                    file.Close();
+                    using (file = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Open, isoStore))
+                        doc = XDocument.Load(file);
                 }
                 else
                 {
@@ -236,9 +235,8 @@ namespace SMSmachine
                     // Save rewrites the whole file with FileMode.Create, replacing earlier
                     // contents; failures are shown to the user, not thrown.
                     XElement doc = new XElement("cmds", from p in this select p.info);
-                    IsolatedStorageFileStream file = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication());
-                    doc.Save(file);
-                    file.Close();
+                    using (IsolatedStorageFileStream file = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication()))
+                        doc.Save(file);
                 }
                 catch (Exception e) { MessageBox.Show(e.Message); }
             }

@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Xml.Linq;
 using System.Linq;
+using System.Windows;
 
 namespace SMSmachine
 {
@@ -101,9 +102,8 @@ namespace SMSmachine
             IsolatedStorageFileStream rawStream;
             if (ISF.FileExists(xmlfile))
             {
-                rawStream = new IsolatedStorageFileStream(_Banks.xmlfile, FileMode.Open, ISF);
-                doc = XDocument.Load(rawStream);
-                rawStream.Close();
+                using (rawStream = new IsolatedStorageFileStream(_Banks.xmlfile, FileMode.Open, ISF))
+                    doc = XDocument.Load(rawStream);
             }
             else
             {
@@ -120,13 +120,10 @@ namespace SMSmachine
             try
             {
                 XElement cmdinfo = new XElement("banks", this.Select<_Bank, XElement>(p => p.info));
-                IsolatedStorageFileStream rawStream = new IsolatedStorageFileStream(xmlfile, FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication());
-                cmdinfo.Save(rawStream);
-                rawStream.Close();
+                using (IsolatedStorageFileStream rawStream = new IsolatedStorageFileStream(xmlfile, FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication()))
+                    cmdinfo.Save(rawStream);
             }
-            catch
-            {
-            }
+            catch (Exception e) { MessageBox.Show(e.Message); }
         }
         public _Bank getCMD(int ID)
         {

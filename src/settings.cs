@@ -55,9 +55,8 @@ namespace SMSmachine
             IsolatedStorageFileStream resFileStream = null;
             if (f.FileExists(xmlfile))
             {
-                resFileStream = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Open, f);
-                xDoc = XDocument.Load(resFileStream);
-                resFileStream.Close();
+                using (resFileStream = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Open, f))
+                    xDoc = XDocument.Load(resFileStream);
             }
             else
             {
@@ -80,9 +79,8 @@ namespace SMSmachine
             try
             {
                 XElement xEle = new XElement("settings", from p in this select p.info);
-                IsolatedStorageFileStream resFileStream = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication());
-                xEle.Save(resFileStream);
-                resFileStream.Close();
+                using (IsolatedStorageFileStream resFileStream = new IsolatedStorageFileStream(xmlfile, System.IO.FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication()))
+                    xEle.Save(resFileStream);
             }
             catch (Exception e)
             {

@@ -163,6 +163,14 @@ namespace SMSmachine.Tests
             Assert.Equal(2, s.Split("item:").Length - 1);
             run("tap save");
             Assert.Equal(2, new _Banks().Count);
+
+            var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication();
+            run("tap categories");
+            store.DeleteFile("banks.xml");
+            store.CreateDirectory("banks.xml");
+            s = run("tap save");
+            store.DeleteDirectory("banks.xml");
+            Assert.Contains("message box: ", s);
         }
     }
 }
