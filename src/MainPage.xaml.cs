@@ -996,8 +996,9 @@ namespace SMSmachine
         {
             base.OnNavigatedTo(e);
 
-            // Returning from the contact chooser must not reset the panels being edited.
-            if (choosingContact) return;
+            // Returning from the contact chooser must not reset the panels being edited; later
+            // returns restore them again.
+            if (choosingContact) { choosingContact = false; return; }
 
 
 

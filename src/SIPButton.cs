@@ -17,6 +17,7 @@ public class SIPButton
     private List<ApplicationBarIconButton> tempBarbtns;
     private bool SIPshown;
     private bool hadAPPbar;
+    private bool hadMenu;
 
     private PhoneApplicationPage P;
     private IApplicationBar A;
@@ -47,9 +48,10 @@ public class SIPButton
         {
             if (!SIPshown)
             {
-                // The bar's earlier visibility is kept so it can be restored. The bar is forced
-                // visible so the hide button can be seen.
+                // The bar's earlier visibility and menu state are kept so they can be restored. The
+                // bar is forced visible so the hide button can be seen.
                 hadAPPbar = A.IsVisible;
+                hadMenu = A.IsMenuEnabled;
                 A.IsVisible = true;
                 A.IsMenuEnabled = false;
                 tempBarbtns = new List<ApplicationBarIconButton>();
@@ -70,7 +72,7 @@ public class SIPButton
             if (SIPshown)
             {
                 A.IsVisible = hadAPPbar;
-                A.IsMenuEnabled = true;
+                A.IsMenuEnabled = hadMenu;
                 A.Buttons.Clear();
                 foreach (ApplicationBarIconButton AB in tempBarbtns) A.Buttons.Add(AB);
                 SIPshown = false;

@@ -30,7 +30,7 @@ namespace SMSmachine
             }
 
             string a = Assembly.GetExecutingAssembly().FullName;
-            a = a.Substring(a.IndexOf("Version") + 8, 7);
+            a = a.Substring(a.IndexOf("Version") + 8).Split(',')[0];
             version.Text = "version " + a;
         
         }

@@ -154,6 +154,7 @@ namespace SMSmachine
                     {
                         try
                         {
+                            if (b.Error != null) throw b.Error;
                             MessageBox.Show("", AppResources.thanks, MessageBoxButton.OK);
                         }
                         catch (Exception ef)
