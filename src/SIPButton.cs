@@ -28,7 +28,7 @@ public class SIPButton
         P = pageHost;
         // The page's GotFocus handler receives focus events that bubble up from every control on
         // the page.
-        P.GotFocus += image_GotFocus;
+        P.GotFocus += page_GotFocus;
 
         this.SIPbtn = new ApplicationBarIconButton();
         SIPbtn.IconUri = new Uri("icons/appbar.download.rest.png", UriKind.Relative);
@@ -38,11 +38,11 @@ public class SIPButton
         SIPbtn.Click += delegate(object s, EventArgs a) { P.Focus();  };
     }
 
-    void image_GotFocus(object sender, RoutedEventArgs e)
+    void page_GotFocus(object sender, RoutedEventArgs e)
     {
         // The exact type is compared, so controls derived from TextBox or PasswordBox do not count
         // as text boxes here.
-        bool isTextBox = e.OriginalSource.GetType() == new TextBox().GetType() || e.OriginalSource.GetType() == new PasswordBox().GetType() ;
+        bool isTextBox = e.OriginalSource.GetType() == typeof(TextBox) || e.OriginalSource.GetType() == typeof(PasswordBox);
 
         if (isTextBox && !(e.OriginalSource is TextBox && ((TextBox)e.OriginalSource).IsReadOnly))
         {
@@ -55,10 +55,9 @@ public class SIPButton
                 A.IsVisible = true;
                 A.IsMenuEnabled = false;
                 tempBarbtns = new List<ApplicationBarIconButton>();
-                int asd = A.Buttons.Count;
                 // Buttons are removed from the end and each one is inserted at the front, which
                 // keeps their original order for restoring.
-                for (int i = asd - 1; i >= 0; i--)
+                for (int i = A.Buttons.Count - 1; i >= 0; i--)
                 {
                     tempBarbtns.Insert(0, (ApplicationBarIconButton)A.Buttons[i]);
                     A.Buttons.RemoveAt(i);
