@@ -105,13 +105,11 @@ public class GPS
                 d++;
             }
         }
-        char pc;
-        Char.TryParse("0", out pc);
 
         String dd = d.ToString();
         // Minutes and seconds are padded to two digits, so 5 becomes "05".
-        String mm = m.ToString().PadLeft(2, pc);
-        String ss = s.ToString().PadLeft(2, pc);
+        String mm = m.ToString().PadLeft(2, '0');
+        String ss = s.ToString().PadLeft(2, '0');
         String result = String.Format("{0}°{1}'{2}\"", dd, mm, ss);
         if (lat)
         {
