@@ -119,24 +119,24 @@ namespace SMSmachine
         {
             try
             {
-                XElement cmdinfo = new XElement("banks", this.Select<_Bank, XElement>(p => p.info));
+                XElement doc = new XElement("banks", this.Select(p => p.info));
                 using (IsolatedStorageFileStream rawStream = new IsolatedStorageFileStream(xmlfile, FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication()))
-                    cmdinfo.Save(rawStream);
+                    doc.Save(rawStream);
             }
             catch (Exception e) { MessageBox.Show(e.Message); }
         }
-        public _Bank getCMD(int ID)
+        public _Bank getBank(int ID)
         {
-            foreach (_Bank cmd in this)
+            foreach (_Bank bank in this)
             {
-                if (cmd.ID == ID) return cmd;
+                if (bank.ID == ID) return bank;
             }
             return null;
         }
 
-        public void AddBank(_Bank cmd)
+        public void AddBank(_Bank bank)
         {
-            this.Add(cmd);
+            this.Add(bank);
         }
     }
 }

@@ -66,12 +66,12 @@ namespace SMSmachine
                 resFileStream.Close();
             }
 
-            var newsdata = from newsx in xDoc.Descendants("setting")
-                           select new setting(newsx);
+            var stored = from x in xDoc.Descendants("setting")
+                         select new setting(x);
 
             this.Clear();
 
-            this.AddRange(newsdata);
+            this.AddRange(stored);
         }
 
         void Save()
