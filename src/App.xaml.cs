@@ -23,7 +23,7 @@ namespace SMSmachine
         public static settings settings = new settings();
         public static MainPage._SMSCMDS CMDS = new MainPage._SMSCMDS();
         public static _Banks Banks = new _Banks();
-        public static bool FLAG = false;
+        public static bool reloadMain = false;
         public static List<_groupimages> groupimages;
 
         public class _groupimages

@@ -339,22 +339,22 @@ namespace SMSmachine
             paramFly.Completed += delegate { paramFly.Stop(); };
 
             // Builds the panorama before the page is shown; MainPage_Loaded rebuilds it again only
-            // when App.FLAG is set.
+            // when App.reloadMain is set.
             load();
             this.Loaded += new RoutedEventHandler(MainPage_Loaded);
         }
 
         void MainPage_Loaded(object sender, RoutedEventArgs e)
         {
-            // App.FLAG requests a rebuild after returning from another page; otherwise the
+            // App.reloadMain requests a rebuild after returning from another page; otherwise the
             // location notice is shown once, until the "warned" setting is stored.
-            if (App.FLAG) load();
+            if (App.reloadMain) load();
             else
                 // Notify the user about the use of location services
                 if (App.USELOC && App.settings.getSetting("warned", "") == "")
                     this.NavigationService.Navigate(new Uri("/location.xaml", UriKind.Relative));
 
-            App.FLAG = false;
+            App.reloadMain = false;
         }
 
         // Load all commands and render GUI

@@ -63,7 +63,7 @@ namespace SMSmachine
         {
             banks.Save();
             App.Banks = banks;
-            App.FLAG = true;
+            App.reloadMain = true;
             this.NavigationService.GoBack();
         }
 

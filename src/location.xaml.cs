@@ -18,7 +18,7 @@ namespace SMSmachine
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             if (nomore.IsChecked.Value) App.settings.setSetting("warned", "1");
-            App.FLAG = true;
+            App.reloadMain = true;
             NavigationService.GoBack();
         }
 

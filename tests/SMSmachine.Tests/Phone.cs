@@ -33,7 +33,7 @@ namespace SMSmachine.Tests
             App.settings = new settings();
             App.CMDS = new MainPage._SMSCMDS();
             App.Banks = new _Banks();
-            App.FLAG = false;
+            App.reloadMain = false;
             App.PPenabled = false;
             App.SalePrice = "";
             string s = PhoneHost.Program.start();
