@@ -73,7 +73,7 @@ namespace SMSmachine
             InitializePhoneApplication();
 
             getIcons(0);
-            USELOC = (settings.getSetting("useLoc", "0")=="1")?true:false;
+            USELOC = settings.getSetting("useLoc", "0") == "1";
         }
 
         public static bool USELOC = false;

@@ -425,7 +425,7 @@ namespace SMSmachine
                 // The category picker is refilled with each category ID as its value, so
                 // selectedValue maps straight to bankID.
                 bank.Clear();
-                foreach (_Bank b in App.Banks) bank.addItem(b.name, (double)b.ID);
+                foreach (_Bank b in App.Banks) bank.addItem(b.name, b.ID);
                 bank.selectedIndex = 0;
             }
 
@@ -857,7 +857,7 @@ namespace SMSmachine
                 
                     // Get automatic variable value
                     if (a.varType!=5)
-                    SMStext = SMStext.Replace("(" + a.varname + ")", getCommand(a.varType));              
+                    SMStext = SMStext.Replace("(" + a.varname + ")", getAutoValue(a.varType));              
             }
 
             // Only the first location variable is filled from the fix.
@@ -942,7 +942,7 @@ namespace SMSmachine
             smstask.Show();
         }
 
-        private string getCommand(int type)
+        private string getAutoValue(int type)
         {
             if (type == 3)
             {
@@ -1184,7 +1184,7 @@ namespace SMSmachine
         private void t_list_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             pickToEdit.varType = 2;
-            pickToEdit.varTypeName = getParamTypeText(2); ;
+            pickToEdit.varTypeName = getParamTypeText(2);
             pnOptions.Visibility = Visibility.Collapsed;
 
             dlgResult.Focus();

@@ -81,7 +81,7 @@ namespace SMSmachine
             {
                 if (banks[i].delFlag)
                 {
-                    if (App.CMDS.Count<MainPage._SMSCMD>(x => x.bankID == banks[i].ID) == 0)
+                    if (App.CMDS.Count(x => x.bankID == banks[i].ID) == 0)
                     {
                         banks.RemoveAt(i);
                     }
