@@ -7,7 +7,7 @@ using static SMSmachine.Tests.Phone;
 
 namespace SMSmachine.Tests
 {
-    /// <summary>The rules the jobs rest on.</summary>
+    /// <summary>The rules that sending and editing rest on.</summary>
     public class RulesTests
     {
         static string variables(string body)

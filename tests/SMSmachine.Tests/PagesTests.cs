@@ -6,7 +6,7 @@ using static SMSmachine.Tests.Phone;
 
 namespace SMSmachine.Tests
 {
-    public class PagesJobsTests
+    public class PagesTests
     {
         [Fact]
         public void settings_are_saved_followed_and_shown_again_and_the_trial_fixes_the_signature()

@@ -10,8 +10,8 @@ using static SMSmachine.Tests.Phone;
 
 namespace SMSmachine.Tests
 {
-    /// <summary>One test a job of ../shared/JOBS.md, driven through the host as a user would.</summary>
-    public class JobsTests
+    /// <summary>Driven through the host as a user would.</summary>
+    public class SendingTests
     {
         [Fact]
         public void start_seeds_categories_and_templates_once_and_asks_the_services()
@@ -89,7 +89,7 @@ namespace SMSmachine.Tests
 }
 namespace SMSmachine.Tests
 {
-    public class EditingJobsTests
+    public class EditingTests
     {
         [Fact]
         public void new_template_takes_its_fields_variables_and_icon_and_is_kept()
