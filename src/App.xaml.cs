@@ -29,12 +29,12 @@ namespace SMSmachine
         public class _groupimages
         {
             public int ID;
-            public BitmapImage B;
+            public BitmapImage bitmap;
 
             public _groupimages(int id)
             {
                 ID = id;
-                B = new BitmapImage(new Uri("/icons/a/" + id.ToString() + ".png", UriKind.Relative));
+                bitmap = new BitmapImage(new Uri("/icons/a/" + id.ToString() + ".png", UriKind.Relative));
             }
         }
 

@@ -476,7 +476,7 @@ namespace SMSmachine
                 // New templates start with icon 19.
                 iconID = 19;
                 App.registerNewIcon(iconID);
-                img.Source = App.groupimages.Single(x => x.ID == iconID).B;
+                img.Source = App.groupimages.Single(x => x.ID == iconID).bitmap;
                 newflag = true;
 
                 name.Text = "";
@@ -1054,7 +1054,7 @@ namespace SMSmachine
         {
             iconID = ID;
             App.registerNewIcon(iconID);
-            img.Source = App.groupimages.Single(a => a.ID == iconID).B;
+            img.Source = App.groupimages.Single(a => a.ID == iconID).bitmap;
             pnIcons.Visibility = Visibility.Collapsed;
         }
 
