@@ -29,9 +29,7 @@ namespace SMSmachine
                 lbedition.Text = "full";
             }
 
-            string a = Assembly.GetExecutingAssembly().FullName;
-            a = a.Substring(a.IndexOf("Version") + 8).Split(',')[0];
-            version.Text = "version " + a;
+            version.Text = "version " + lic.getVersion();
         
         }
 
